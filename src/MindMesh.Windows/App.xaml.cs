@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace MindMesh.Windows;
+
+public partial class App : Application
+{
+}
