@@ -33,7 +33,7 @@ public partial class MainWindow : Window
                 }
             };
 
-            Web.Source = new Uri("https://mindmesh.example/app/");
+            Web.Source = new Uri(Environment.GetEnvironmentVariable("MINDMESH_APP_URL") ?? "https://mindmesh.example/app/");
         };
     }
 
