@@ -19,8 +19,7 @@ public partial class MainWindow : Window
             {
                 try
                 {
-                    var json = e.WebMessageAsJson;
-                    using var doc = JsonDocument.Parse(json);
+                    using var doc = JsonDocument.Parse(e.WebMessageAsJson);
                     var type = doc.RootElement.GetProperty("type").GetString();
                     if (type == "export")
                     {
